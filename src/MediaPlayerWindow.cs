@@ -60,8 +60,8 @@ public class MediaPlayerWindow : Window
 		mediaElement.MediaEnded += MediaElement_MediaEnded;
 		// Manual behaviors make playback follow only the explicit Play, Pause and Stop calls, not
 		// the element being loaded or unloaded.
-		mediaElement.LoadedBehavior = MediaState.Manual;
-		mediaElement.UnloadedBehavior = MediaState.Manual;
+		mediaElement.LoadedBehavior = System.Windows.Controls.MediaState.Manual;
+		mediaElement.UnloadedBehavior = System.Windows.Controls.MediaState.Manual;
 		isMuted = mediaElement.IsMuted;
 		// The element volume of 0 to 1 becomes a percentage, e.g. 0.5 gives 50.
 		volume = Convert.ToInt32(mediaElement.Volume * 100);

@@ -1,0 +1,9 @@
+namespace ZenriVel.AvaloniaControls;
+
+public interface IThemeService
+{
+}
+
+public class ThemeService : IThemeService
+{
+}

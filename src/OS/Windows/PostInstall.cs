@@ -1,0 +1,7 @@
+using ZenriVel.DotNetShared.OS.Interfaces;
+
+namespace ZenriVel.OS.Windows;
+
+public class PostInstall : IPostInstall
+{
+}

@@ -1,0 +1,5 @@
+namespace ZenriVel.OS.Windows.Video.AVI;
+
+public class AviFrameGrabber
+{
+}

@@ -1,0 +1,5 @@
+namespace ZenriVel.OS.Windows.Video.WMV;
+
+public class WmvFrameGrabber
+{
+}
