@@ -60,7 +60,7 @@ class Program
                     services.AddSingleton<ILoggerFactory>(sp => sp.GetRequiredService<RALLEREXLogFactory>().LogFactory);
                     services.AddSingleton<ILORActivation, WinActivation.RALLEREXActivation>();
                     services.AddSingleton<IAppService, WinAppService>(); // Use default Windows implementation
-                    services.AddSingleton<ILorMediaPlayer, MediaPlayerManager>(); // Add a RallerexMediaPlayer
+                    services.AddSingleton<ILorMediaPlayer, MediaPlayerManager>(); // Add a LorMediaPlayer
 
                     services.AddSingleton<IThemeService, ThemeService>();
                     services.AddSingleton<IWindowPositionService>(sp =>
