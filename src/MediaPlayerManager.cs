@@ -25,6 +25,7 @@ namespace ZenriVel.Tray
         private int lastVolume;
         private bool lastIsMuted;
         private string? mediaFileOpening;
+        private int mediaFileOpeningVersion;
 
         /// <summary>
         /// Returned by Play and PlayAsync while no window exists. A closing window's COM error
@@ -166,13 +167,13 @@ namespace ZenriVel.Tray
         {
             get
             {
-                return mediaWindow is not null && mediaWindow.IsWindowVisible;
+                return mediaWindow?.IsWindowVisible == true;
             }
             set
             {
-                if (mediaWindow != null)
+                if (mediaWindow is MediaPlayerWindow win)
                 {
-                    mediaWindow.IsWindowVisible = value;
+                    win.IsWindowVisible = value;
                 }
             }
         }
@@ -183,9 +184,9 @@ namespace ZenriVel.Tray
 
         public string? MediaFilepath => mediaWindow?.MediaFilepath;
 
-        public bool HasMediaFile => mediaWindow is not null && mediaWindow.HasMediaFile;
+        public bool HasMediaFile => mediaWindow?.HasMediaFile == true;
 
-        public bool IsMediaOpened => mediaWindow is not null && mediaWindow.IsMediaOpened;
+        public bool IsMediaOpened => mediaWindow?.IsMediaOpened == true;
 
         public LorMediaState MediaState => mediaWindow?.MediaState ?? LorMediaState.Empty;
 
@@ -193,15 +194,15 @@ namespace ZenriVel.Tray
         {
             get
             {
-                return mediaWindow is not null && mediaWindow.IsMuted;
+                return mediaWindow?.IsMuted == true;
             }
             set
             {
-                if (mediaWindow != null)
+                if (mediaWindow is MediaPlayerWindow win)
                 {
                     // lastIsMuted is remembered only while a window exists; with no window the
                     // value is dropped.
-                    lastIsMuted = mediaWindow.IsMuted = value;
+                    lastIsMuted = win.IsMuted = value;
                 }
             }
         }
@@ -211,10 +212,10 @@ namespace ZenriVel.Tray
             get => mediaWindow?.Volume ?? 0;
             set
             {
-                if (mediaWindow != null)
+                if (mediaWindow is MediaPlayerWindow win)
                 {
                     // lastVolume is likewise remembered only while a window exists.
-                    lastVolume = mediaWindow.Volume = value;
+                    lastVolume = win.Volume = value;
                 }
             }
         }
@@ -230,11 +231,12 @@ namespace ZenriVel.Tray
             // Waits here if a replacement window is being built.
             mreCanProcessCommands.Wait();
             mediaFileOpening = mediaFilepath;
-            // mediaFileOpening is cleared when the open task finishes, whether it succeeded or
-            // failed, so only a still-pending open is retried after a close.
-            mediaWindow.OpenMediaFileAsync(mediaFilepath).ContinueWith<string?>(_ =>
+            // mediaFileOpening is cleared when the latest open task finishes, whether it succeeded
+            // or failed, so only a still-pending open is retried after a close.
+            var openingVersion = Interlocked.Increment(ref mediaFileOpeningVersion);
+            mediaWindow?.OpenMediaFileAsync(mediaFilepath).ContinueWith<string?>(_ =>
             {
-                mediaFileOpening = null;
+                if (openingVersion == Volatile.Read(ref mediaFileOpeningVersion)) mediaFileOpening = null;
                 return null;
             });
         }
@@ -255,7 +257,7 @@ namespace ZenriVel.Tray
                 return Task.FromResult(playerNotPresentResult);
             }
             mreCanProcessCommands.Wait();
-            return mediaWindow.PlayAsync(args);
+            return mediaWindow?.PlayAsync(args) ?? Task.FromResult(playerNotPresentResult);
         }
 
         public MediaPlayResult Play(MediaPlayArgs args)
@@ -265,7 +267,7 @@ namespace ZenriVel.Tray
                 return playerNotPresentResult;
             }
             mreCanProcessCommands.Wait();
-            return mediaWindow.Play(args);
+            return mediaWindow?.Play(args) ?? playerNotPresentResult;
         }
 
         public Task StopAsync()
@@ -275,7 +277,7 @@ namespace ZenriVel.Tray
                 return Task.CompletedTask;
             }
             mreCanProcessCommands.Wait();
-            return mediaWindow.StopAsync();
+            return mediaWindow?.StopAsync() ?? Task.CompletedTask;
         }
 
         public Task PauseAsync()
@@ -285,7 +287,7 @@ namespace ZenriVel.Tray
                 return Task.CompletedTask;
             }
             mreCanProcessCommands.Wait();
-            return mediaWindow.PauseAsync();
+            return mediaWindow?.PauseAsync() ?? Task.CompletedTask;
         }
 
         public Task ResumeAsync()
@@ -295,7 +297,7 @@ namespace ZenriVel.Tray
                 return Task.CompletedTask;
             }
             mreCanProcessCommands.Wait();
-            return mediaWindow.ResumeAsync();
+            return mediaWindow?.ResumeAsync() ?? Task.CompletedTask;
         }
 
         public void Dispose()

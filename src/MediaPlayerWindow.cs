@@ -279,6 +279,8 @@ public class MediaPlayerWindow : Window
 		catch (Exception e)
 		{
 			logger.LogError(e, "CheckMedia2: setting Source = " + mediaFilename);
+			// The old file must not stay loaded under the new path, or Play would play it.
+			mediaElement.Source = null;
 		}
 	}
 
@@ -483,7 +485,7 @@ public class MediaPlayerWindow : Window
 
 	void MediaElement_MediaOpened(object sender, RoutedEventArgs e)
 	{
-		string timeString = mediaElement.NaturalDuration.TimeSpan.ToString("mm\\:ss");
+		string timeString = mediaElement.NaturalDuration.HasTimeSpan ? mediaElement.NaturalDuration.TimeSpan.ToString("mm\\:ss") : mediaElement.NaturalDuration.ToString();
 		logger.LogInformation($"{nameof(MediaElement_MediaOpened)}: {mediaElement.Source} Duration-{timeString}");
 		IsMediaOpened = true;
 		if (mediaElement.NaturalDuration.HasTimeSpan)

@@ -95,11 +95,16 @@ class Program
         catch (Exception ex)
         {
 
-            // A failure before Global.Init completes has no logger, so it goes unrecorded.
+            // A failure before Global.Init completes has no logger, so it goes to standard error.
             if (Global.IsInitialized)
             {
                 Global.LogFactory.CreateLogger<Program>().LogCritical(ex, "Uncaught exception");
             }
+            else
+            {
+                Console.Error.WriteLine(ex);
+            }
+            Environment.ExitCode = 1;
 
             // Closing the main window lets the desktop lifetime end instead of leaving the app
             // running.
