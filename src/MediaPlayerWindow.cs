@@ -205,7 +205,7 @@ public class MediaPlayerWindow : Window
 				isWindowVisible = showWindow;
 				UIDispatcher.QueueActionAsync(() =>
 				{
-					SetWindowVisibile(showWindow);
+					SetWindowVisible(showWindow);
 					return;
 				});
 				return;
@@ -234,15 +234,15 @@ public class MediaPlayerWindow : Window
 	internal Task OpenMediaFileAsync(string mediaFilename)
 	{
 		logger.LogInformation("OpenMediaFileAsync: " + mediaFilename);
-		CheckMedia1(mediaFilename);
+		SetMediaFilepath(mediaFilename);
 		return UIDispatcher.QueueActionAsync(() =>
 		{
-			CheckMedia2(mediaFilename);
+			SetMediaSource(mediaFilename);
 			return;
 		});
 	}
 
-	void CheckMedia1(string mediaFilename)
+	void SetMediaFilepath(string mediaFilename)
 	{
 		// This runs on the caller's thread before the queued UI work, so the state is reset as
 		// soon as a new path is requested. A repeated path keeps the opened state for a replay.
@@ -255,7 +255,7 @@ public class MediaPlayerWindow : Window
 		}
 	}
 
-	void CheckMedia2(string mediaFilename)
+	void SetMediaSource(string mediaFilename)
 	{
 		try
 		{
@@ -263,22 +263,22 @@ public class MediaPlayerWindow : Window
 			mediaElement.Stop();
 			var uri = new Uri(mediaFilename);
 			// The same Uri leaves Source alone, so the file is not reloaded and MediaOpened does
-			// not fire again; Length and IsMediaOpened then keep their values because CheckMedia1
+			// not fire again; Length and IsMediaOpened then keep their values because SetMediaFilepath
 			// resets them only for a new path.
 			if (!uri.Equals(mediaElement.Source))
 			{
-				logger.LogInformation($"{nameof(CheckMedia2)}: setting Source = {uri}");
+				logger.LogInformation($"{nameof(SetMediaSource)}: setting Source = {uri}");
 				mediaElement.Source = uri;
 				Title = System.IO.Path.GetFileName(mediaFilename);
 			}
 			else
 			{
-				logger.LogInformation($"{nameof(CheckMedia2)} replay: {mediaElement.Source}");
+				logger.LogInformation($"{nameof(SetMediaSource)} replay: {mediaElement.Source}");
 			}
 		}
 		catch (Exception e)
 		{
-			logger.LogError(e, "CheckMedia2: setting Source = " + mediaFilename);
+			logger.LogError(e, "SetMediaSource: setting Source = " + mediaFilename);
 			// The old file must not stay loaded under the new path, or Play would play it.
 			mediaElement.Source = null;
 		}
@@ -293,8 +293,8 @@ public class MediaPlayerWindow : Window
 			if (mediaElement.Source == null && string.IsNullOrEmpty(MediaFilepath) == false)
 			{
 				logger.LogInformation($"{nameof(CheckMediaFileAsync)}: {mediaElement.Source}");
-				CheckMedia1(MediaFilepath);
-				CheckMedia2(MediaFilepath);
+				SetMediaFilepath(MediaFilepath);
+				SetMediaSource(MediaFilepath);
 			}
 			return;
 		});
@@ -421,7 +421,7 @@ public class MediaPlayerWindow : Window
 		Cursor = fullscreen ? Cursors.None : Cursors.Arrow;
 	}
 
-	void SetWindowVisibile(bool isVisible)
+	void SetWindowVisible(bool isVisible)
 	{
 		if (!lorActivation.SupportsVideo)
 		{
