@@ -87,7 +87,6 @@ public class MediaPlayerWindow : Window
 				// The sync timer runs while Playing or Paused, so progress keeps being reported
 				// during a pause and stops only on Stopped.
 				mediaPlayerSyncTimer.IsEnabled = mediaState != LorMediaState.Stopped;
-				return;
 			}
 		}
 	}
@@ -126,7 +125,6 @@ public class MediaPlayerWindow : Window
 				// The captured value is applied, so the UI work matches this set even if the field
 				// changes again.
 				PostToDispatcher(() => mediaElement.IsMuted = value);
-				return;
 			}
 		}
 	}
@@ -142,7 +140,6 @@ public class MediaPlayerWindow : Window
 				// The stored value stays unclamped, but the element gets 0 to 1, e.g. 150 gives
 				// 1.0 and 42 gives 0.42.
 				PostToDispatcher(() => mediaElement.Volume = Math.Clamp(value, 0, 100) / 100.0);
-				return;
 			}
 		}
 	}
@@ -163,14 +160,11 @@ public class MediaPlayerWindow : Window
 						// This reads the field when the queued action runs, so if several sets are
 						// queued the latest value wins.
 						mediaElement.SpeedRatio = speedRatio;
-						return;
 					}
 					catch (Exception)
 					{
-						return;
 					}
 				});
-				return;
 			}
 		}
 	}
@@ -185,7 +179,6 @@ public class MediaPlayerWindow : Window
 		UIDispatcher.QueueActionAsync(() =>
 		{
 			SetWindowFullscreen(fullscreen);
-			return;
 		});
 	}
 
@@ -206,9 +199,7 @@ public class MediaPlayerWindow : Window
 				UIDispatcher.QueueActionAsync(() =>
 				{
 					SetWindowVisible(showWindow);
-					return;
 				});
-				return;
 			}
 		}
 	}
@@ -221,12 +212,10 @@ public class MediaPlayerWindow : Window
 			{
 				mediaElement.Pause();
 				MediaState = LorMediaState.Paused;
-				return;
 			}
 			catch (Exception e)
 			{
-				DotNetShared.LogUtils.Instance.SendErrorToLOR(logger, e, "PausePlayback");
-				return;
+				LogUtils.Instance.SendErrorToLOR(logger, e, "PausePlayback");
 			}
 		});
 	}
@@ -238,7 +227,6 @@ public class MediaPlayerWindow : Window
 		return UIDispatcher.QueueActionAsync(() =>
 		{
 			SetMediaSource(mediaFilename);
-			return;
 		});
 	}
 
@@ -296,7 +284,6 @@ public class MediaPlayerWindow : Window
 				SetMediaFilepath(MediaFilepath);
 				SetMediaSource(MediaFilepath);
 			}
-			return;
 		});
 	}
 
@@ -324,7 +311,7 @@ public class MediaPlayerWindow : Window
 		}
 		catch (Exception e)
 		{
-			DotNetShared.LogUtils.Instance.SendErrorToLOR(logger, e, "StartPlayback");
+			LogUtils.Instance.SendErrorToLOR(logger, e, "StartPlayback");
 			exception = e;
 			errorMessage = "Unable to set the playback speed" + Environment.NewLine + Environment.NewLine + e.Message;
 		}
@@ -372,7 +359,7 @@ public class MediaPlayerWindow : Window
 		}
 		catch (Exception e)
 		{
-			DotNetShared.LogUtils.Instance.SendErrorToLOR(logger, e, "Stop Playback");
+			LogUtils.Instance.SendErrorToLOR(logger, e, "Stop Playback");
 		}
 	}
 
@@ -388,12 +375,10 @@ public class MediaPlayerWindow : Window
 					mediaElement.Play();
 					MediaState = LorMediaState.Playing;
 				}
-				return;
 			}
 			catch (Exception e)
 			{
-				DotNetShared.LogUtils.Instance.SendErrorToLOR(logger, e, "Resume");
-				return;
+				LogUtils.Instance.SendErrorToLOR(logger, e, "Resume");
 			}
 		});
 	}
