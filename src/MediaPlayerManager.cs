@@ -234,10 +234,9 @@ namespace ZenriVel.Tray
             // mediaFileOpening is cleared when the latest open task finishes, whether it succeeded
             // or failed, so only a still-pending open is retried after a close.
             var openingVersion = Interlocked.Increment(ref mediaFileOpeningVersion);
-            mediaWindow?.OpenMediaFileAsync(mediaFilepath).ContinueWith<string?>(_ =>
+            mediaWindow?.OpenMediaFileAsync(mediaFilepath).ContinueWith(_ =>
             {
                 if (openingVersion == Volatile.Read(ref mediaFileOpeningVersion)) mediaFileOpening = null;
-                return null;
             });
         }
 
