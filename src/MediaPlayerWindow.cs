@@ -10,7 +10,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using ZenriVel.DotNetShared;
 using ZenriVel.DotNetShared.OS.Interfaces;
-using ZenriVel.DotNetShared.Properties;
 using ZenriVel.DotNetShared.Threading;
 using RestoreWindowPlace;
 using Res = ZenriVel.DotNetShared.Properties.Resources;
